@@ -22,6 +22,7 @@ namespace KactusServer
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     public class KactusService : IAppServerService
     {
+        static readonly object Bloqueo = new object();
         static readonly SqliteConnection Db = Open();
         string empresa;
 
@@ -44,7 +45,7 @@ namespace KactusServer
 
         static void Run(string sql, IEnumerable<object> prms, SqliteConnection db = null)
         {
-            lock (typeof(KactusService))
+            lock (Bloqueo)
                 using (SqliteCommand cmd = Command(sql, prms, db ?? Db))
                     cmd.ExecuteNonQuery();
         }
@@ -53,7 +54,7 @@ namespace KactusServer
         static List<object[]> Rows(string sql, IEnumerable<object> prms, int count = -1)
         {
             List<object[]> rows = new List<object[]>();
-            lock (typeof(KactusService))
+            lock (Bloqueo)
                 using (SqliteCommand cmd = Command(sql, prms, Db))
                 using (SqliteDataReader reader = cmd.ExecuteReader())
                     while ((count < 0 || rows.Count < count) && reader.Read())
