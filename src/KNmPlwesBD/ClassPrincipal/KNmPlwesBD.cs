@@ -130,8 +130,7 @@ namespace KNmPlwesBD
             }
             try
             {
-                object ret;
-                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrP, ref  OwnerData);
+                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrP, ref  OwnerData);
                 Params = "";
                 return ret;
             }
@@ -412,9 +411,8 @@ namespace KNmPlwesBD
         {
             try
             {
-                object[] pData_IN = (object[])pArrPrograma;
                 object[] pData;
-                com.BuscarPathProgramaArreglo(pData_IN, pStParams, pStTipUsua, pStCodUsua, out pData);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pData);
                 pDataOUT = pData;
             }
             catch (FaultException errfault)
@@ -442,9 +440,7 @@ namespace KNmPlwesBD
         {
             try
             {
-                object[] objInput = (object[])pDataIN;
-                int intRet = com.GenerarRMT(objInput);
-                return intRet;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException errfault)
             {
@@ -471,8 +467,7 @@ namespace KNmPlwesBD
         {
             try
             {
-                object[] pData_IN = (object[])pDataIN;
-                com.AsignaEmpresa(pData_IN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException errfault)
             {
@@ -499,9 +494,8 @@ namespace KNmPlwesBD
         {
             try
             {
-                object[] pData_IN = (object[])pDataIN;
                 object[] pData;
-                int intRet = com.EjecutarSQL(pData_IN, out pData, out pStError);
+                int intRet = com.EjecutarSQL((object[])pDataIN, out pData, out pStError);
                 pDataOUT = pData;
                 return intRet;
             }
@@ -512,18 +506,16 @@ namespace KNmPlwesBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] pData_IN = (object[])pDataIN;
                 object[] pData;
-                int intRet = com.EjecutarSQL(pData_IN, out pData, out pStError);
+                int intRet = com.EjecutarSQL((object[])pDataIN, out pData, out pStError);
                 pDataOUT = pData;
                 return intRet;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] pData_IN = (object[])pDataIN;
                 object[] pData;
-                int intRet = com.EjecutarSQL(pData_IN, out pData, out pStError);
+                int intRet = com.EjecutarSQL((object[])pDataIN, out pData, out pStError);
                 pDataOUT = pData;
                 return intRet;
             }
