@@ -120,9 +120,9 @@ namespace KNmPlwesBD
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
             if (CommandText == null) CommandText = "";
-            if (Params is System.DBNull) Params = "";
+            if (Params is DBNull) Params = "";
             object[] arrP;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[] && !(Params is DBNull))
                 arrP = (object[])Params;
             else
             {
@@ -535,7 +535,7 @@ namespace KNmPlwesBD
         public int Generic(object pDataIN, out object pDataOUT)
         {
             object[] pData_IN;
-            if (pDataIN is System.DBNull)
+            if (pDataIN is DBNull)
                 pData_IN = new object[1] { "" };
             else
                 pData_IN = (object[])pDataIN;
@@ -552,7 +552,7 @@ namespace KNmPlwesBD
             }
             catch (CommunicationException errori)
             {
-                throw new System.Runtime.InteropServices.COMException(errori.GetType().FullName + Message);
+                throw new COMException(errori.GetType().FullName + Message);
             }
             catch (TimeoutException errtimeout)
             {
