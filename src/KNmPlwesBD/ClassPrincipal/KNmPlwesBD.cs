@@ -309,7 +309,7 @@ namespace KNmPlwesBD
             }
         }
         #endregion
-        #region IKNmPlw50WCF Members
+        #region IKNmPlwes Members
 
         /// <summary>
         /// Funcion que procesa el login y las licencias del Kactus
